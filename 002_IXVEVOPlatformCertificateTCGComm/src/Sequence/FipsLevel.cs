@@ -1,0 +1,31 @@
+namespace IXVEVO.PlatformCertificate.TCG.Commons.Models.Sequence;
+
+using Commons.Utilities;
+using Constant;
+using Org.BouncyCastle.Asn1;
+using System.Diagnostics.CodeAnalysis;
+
+[ExcludeFromCodeCoverage]
+public sealed class FipsLevel : Asn1Encodable
+{
+    public string Version { get; init; }
+    public SecurityLevel Level { get; init; }
+    public bool Plus { get; init; }
+
+    public override Asn1Object ToAsn1Object()
+    {
+        // The fields appear in fixed order: version as IA5String, level as an integer, then the
+        // plus flag.
+        return new DerSequence(
+            new DerIA5String(Version),
+            new DerInteger((int)Level),
+            DerBooleanConverter.ToDerBoolean(Plus));
+    }
+
+    public FipsLevel(string version, SecurityLevel level, bool plus)
+    {
+        Version = version;
+        Level = level;
+        Plus = plus;
+    }
+}
