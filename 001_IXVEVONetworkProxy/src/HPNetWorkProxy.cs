@@ -749,10 +749,9 @@ namespace IXVEVO.NetworkProxy
 
                 if (useProxy)
                 {
-                    // UseProxy with no explicit Proxy makes the handler use the system proxy,
-                    // which on .NET Framework comes from WebRequest.DefaultWebProxy set just
-                    // before.
-                    httpClient = new HttpClient(new HttpClientHandler() { UseProxy = true }, true);
+                    // The handler is given WebRequest.DefaultWebProxy, set just before; .NET
+                    // Framework uses it anyway, while Mono's handler would otherwise ignore it.
+                    httpClient = new HttpClient(new HttpClientHandler() { UseProxy = true, Proxy = WebRequest.DefaultWebProxy }, true);
                     try
                     {
                         // BaseAddress only resolves relative URIs. The request message already
