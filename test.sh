@@ -9,6 +9,15 @@ if ! command -v mono >/dev/null; then
     apt-get install -y mono-devel
 fi
 
+# The Windows stand-in (stubs/win32): Mono loads it for wtsapi32.dll, advapi32.dll, kernel32.dll
+# and winhttp.dll from LD_LIBRARY_PATH.
+mkdir -p stubs/win32/lib
+gcc -shared -fPIC -O2 -Wall -o stubs/win32/lib/libwin32.so stubs/win32/win32.c
+for name in wtsapi32 advapi32 kernel32 winhttp; do
+    ln -sf libwin32.so "stubs/win32/lib/lib$name.so"
+done
+export LD_LIBRARY_PATH="$PWD/stubs/win32/lib${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
+
 # Tests write their proxy settings into a registry of their own, not the machine's.
 export MONO_REGISTRY_PATH="$(mktemp -d)"
 trap 'rm -rf "$MONO_REGISTRY_PATH"' EXIT

@@ -11,6 +11,7 @@ using IXVEVO.NetworkProxy.Compression;
 using IXVEVO.NetworkProxy.Http;
 using IXVEVO.NetworkProxy.Http.Headers;
 using IXVEVO.NetworkProxy.Http.Net;
+using IXVEVO.NetworkProxy.Utils;
 using Microsoft.Win32;
 using Xunit;
 
@@ -38,6 +39,8 @@ namespace NetworkProxy.Tests
                 machine.DeleteSubKeyTree(@"SOFTWARE\Policies\Velvito-Calmelix", false);
                 machine.DeleteSubKeyTree(@"SOFTWARE\Velvito-Calmelix", false);
             }
+            using (var users = RegistryKey.OpenBaseKey(RegistryHive.Users, RegistryView.Registry64))
+                users.DeleteSubKeyTree(CurrentUserUtils.UserSid(), false);
         }
 
         internal static void SetValue(RegistryHive hive, string keyPath, string name, object value)

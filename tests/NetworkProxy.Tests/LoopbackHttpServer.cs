@@ -6,14 +6,16 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace NetworkProxy.Tests
 {
     /// <summary>
     /// A small HTTP/1.1 server on 127.0.0.1 that records each request and answers it itself with
-    /// the next of its scripted status codes (the last one repeats). As a proxy it answers for the
-    /// target, so its request lines carry the absolute URI.
+    /// the next of its scripted status codes (the last one repeats), noting who the process ran as
+    /// and the order of arrival across servers. As a proxy it answers for the target, so its
+    /// request lines carry the absolute URI.
     /// </summary>
     public sealed class LoopbackHttpServer : IDisposable
     {
@@ -23,7 +25,10 @@ namespace NetworkProxy.Tests
             public Dictionary<string, string> Headers;
             public string Body;
             public string UserName;
+            public long Sequence;
         }
+
+        private static long _arrivals;
 
         private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly int[] _statuses;
@@ -71,6 +76,7 @@ namespace NetworkProxy.Tests
                 reader.ReadBlock(body, 0, body.Length);
                 request.Body = new string(body);
                 request.UserName = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
+                request.Sequence = Interlocked.Increment(ref _arrivals);
 
                 var status = _statuses[Math.Min(Requests.Count, _statuses.Length - 1)];
                 Requests.Enqueue(request);
