@@ -39,8 +39,12 @@ namespace NetworkProxy.Tests
                 machine.DeleteSubKeyTree(@"SOFTWARE\Policies\Velvito-Calmelix", false);
                 machine.DeleteSubKeyTree(@"SOFTWARE\Velvito-Calmelix", false);
             }
+            var sid = CurrentUserUtils.UserSid();
             using (var users = RegistryKey.OpenBaseKey(RegistryHive.Users, RegistryView.Registry64))
-                users.DeleteSubKeyTree(CurrentUserUtils.UserSid(), false);
+            {
+                if (sid != string.Empty)
+                    users.DeleteSubKeyTree(sid, false);
+            }
         }
 
         internal static void SetValue(RegistryHive hive, string keyPath, string name, object value)
