@@ -63,7 +63,7 @@ namespace NetworkProxy.Tests
         /// </summary>
         internal const string Target = "http://0.0.0.0/page";
 
-        private static string Body(HttpResponseMessage response) => response.Content.ReadAsStringAsync().Result;
+        internal static string Body(HttpResponseMessage response) => response.Content.ReadAsStringAsync().Result;
 
         [Fact]
         public void EveryVerbSyncAndAsyncReachesTheServerWithItsHeaders()

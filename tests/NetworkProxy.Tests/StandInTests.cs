@@ -26,8 +26,6 @@ namespace NetworkProxy.Tests
             File.Delete(_pacFile);
         }
 
-        private static string Body(System.Net.Http.HttpResponseMessage response) => response.Content.ReadAsStringAsync().Result;
-
         [Fact]
         public void UserBrowserProxyIsUsedOnlyWhenEnabled()
         {
