@@ -18,8 +18,10 @@ for name in wtsapi32 advapi32 kernel32 winhttp; do
 done
 export LD_LIBRARY_PATH="$PWD/stubs/win32/lib${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
 
-# Tests write their proxy settings into a registry of their own, not the machine's.
+# Tests write their proxy settings into a registry of their own, not the machine's, which the
+# session user (nobody) may read when a test runs as that user.
 export MONO_REGISTRY_PATH="$(mktemp -d)"
+chmod 755 "$MONO_REGISTRY_PATH"
 trap 'rm -rf "$MONO_REGISTRY_PATH"' EXIT
 
 dotnet build Program.sln

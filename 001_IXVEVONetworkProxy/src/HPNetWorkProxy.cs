@@ -246,10 +246,9 @@ namespace IXVEVO.NetworkProxy
                             //to store Status code of Response
                             httpResponse = await
                                 SendDataViaProxiesAsync(requestContent, requestMessage, proxyEndpointUrl, responseChecker);
-                            // SendDataViaProxiesAsync can return null when no auth variant
-                            // matched; this log line then throws, turning the miss into a recorded
-                            // exception.
-                            Log.Info($"Response Status:: {httpResponse.StatusCode}");
+                            // SendDataViaProxiesAsync returns null when no auth variant matched;
+                            // the loop then moves on to the next proxy entry.
+                            Log.Info($"Response Status:: {httpResponse?.StatusCode}");
                         }
                         Log.Info(SanitizeMessage($"'{proxyEndpointUrl}' :: '{httpResponse?.StatusCode}'"));
                         // A response that does not match is not disposed here, and the loop moves
@@ -411,9 +410,9 @@ namespace IXVEVO.NetworkProxy
                                 returningDictionary.Add("User-Agent", header.Values);
                                 break;
                             default:
-                                // Other enum names are used as they are, for example "Accept" or
-                                // "CacheControl". No hyphens are inserted.
-                                returningDictionary.Add(header.Name.ToString(), header.Values);
+                                // Other enum names are hyphenated between words, for example
+                                // "Accept" or "Cache-Control".
+                                returningDictionary.Add(System.Text.RegularExpressions.Regex.Replace(header.Name.ToString(), "(?<=.)([A-Z])", "-$1"), header.Values);
                                 break;
                         }
                     }
@@ -451,7 +450,7 @@ namespace IXVEVO.NetworkProxy
         private void UpdateHeaderToClientRequest(HttpClient httpClient)
         {
             // TryAddWithoutValidation silently skips headers the client rejects. Content-Type is a
-            // content header, so it is not applied at request level this way.
+            // content header, so it is not applied at request level this way but on the content.
             foreach (var header in _headerKeyValue ?? Enumerable.Empty<KeyValuePair<string, IEnumerable<string>>>())
             {
                 httpClient.DefaultRequestHeaders.TryAddWithoutValidation(header.Key, header.Value);
@@ -542,7 +541,7 @@ namespace IXVEVO.NetworkProxy
             {
                 Log.Info("Trying via SendDataViaUserAuthProxyAsync. ");
                 httpResponse = await SendDataViaUserAuthProxyAsync(requestContent, requestMessage, proxyEndpointUrl);
-                Log.Info($"Response Status:: {httpResponse.StatusCode}");
+                Log.Info($"Response Status:: {httpResponse?.StatusCode}");
                 if (responseChecker.Invoke(httpResponse))
                 {
                     return httpResponse;
@@ -558,7 +557,7 @@ namespace IXVEVO.NetworkProxy
             {
                 Log.Info("Trying via SendDataViaComputerAuthProxyAsync. ");
                 httpResponse = await SendDataViaComputerAuthProxyAsync(requestContent, requestMessage, proxyEndpointUrl);
-                Log.Info($"Response Status:: {httpResponse.StatusCode}");
+                Log.Info($"Response Status:: {httpResponse?.StatusCode}");
                 if (responseChecker.Invoke(httpResponse))
                 {
                     return httpResponse;
@@ -586,8 +585,7 @@ namespace IXVEVO.NetworkProxy
         {
             Log.Info($"Use User-Auth-Proxy enabled status :: {UserAuthProxiesEnabled}");
 
-            // A disabled mode returns null. The caller's next line reads StatusCode, so null
-            // surfaces there as an exception.
+            // A disabled mode returns null, which the caller's checker does not accept.
             if (!UserAuthProxiesEnabled)
             {
                 Log.Warn($"Auth-Proxy not enabled.");
@@ -618,12 +616,13 @@ namespace IXVEVO.NetworkProxy
             var currentUserName = GetCurrentLoggedinName(_authProxy);
             Log.Info("Before User-Impersonation User Name : " + currentUserName);
             Log.Info($"Before User-Impersonation User Session Id : {_authProxy.ActiveSessionId}");
-            // A process not running as SYSTEM sets up the proxy but sends nothing and returns
-            // null. Only the SYSTEM path impersonates the session user and sends.
+            // A process not running as SYSTEM already is the user, so it sends as it is. Only the
+            // SYSTEM path impersonates the session user before it sends.
             if (!_authProxy.CurrentWindowsIdentity.IsSystem)
             {
                 Log.Info("Application is running in user space, no User-Impersonation required.!!!");
                 CreateWebProxyInstance(_byPassAuth, endpoint);
+                return await ProcessHttpRequestAsync(requestMessage, requestContent, endpoint, true);
             }
             else
             {
@@ -643,8 +642,10 @@ namespace IXVEVO.NetworkProxy
                             {
                                 Log.Info($"After User-Impersonation: " + GetCurrentLoggedinName(_authProxy));
                                 CreateWebProxyInstance(_byPassAuth, endpoint);
+                                // The send is waited for on this thread, not awaited, so that the
+                                // impersonation is undone on the thread that began it.
                                 var response =
-                                    await ProcessHttpRequestAsync(requestMessage, requestContent, endpoint, true);
+                                    ProcessHttpRequestAsync(requestMessage, requestContent, endpoint, true).GetAwaiter().GetResult();
                                 return response;
                             }
                         }
@@ -655,7 +656,6 @@ namespace IXVEVO.NetworkProxy
                 // no user is logged on.
                 throw new Exception("Unable to get 'WtsQueryToken' for current user.");
             }
-            return null;
         }
 
         /// <summary>
@@ -744,6 +744,12 @@ namespace IXVEVO.NetworkProxy
             if (NetWorkIdentifierUtils.Connected)
             {
                 requestMessage.Content = CloneHttpContent(requestContent);
+                // Content-Type is a content header, so the requested one is set on the content.
+                if (requestMessage.Content != null && _headerKeyValue.TryGetValue("Content-Type", out var contentType))
+                {
+                    requestMessage.Content.Headers.Remove("Content-Type");
+                    requestMessage.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
+                }
 
                 HttpClient httpClient;
 

@@ -73,7 +73,8 @@ namespace NetworkProxy.Tests
                 var client = new HttpProxyClient(new[]
                 {
                     new RequestHeaderType(HttpRequestHeader.UserAgent, new[] { "probe/1.0" }),
-                    new RequestHeaderType(HttpRequestHeader.Accept, new[] { "text/plain" })
+                    new RequestHeaderType(HttpRequestHeader.Accept, new[] { "text/plain" }),
+                    new RequestHeaderType(HttpRequestHeader.ContentType, new[] { "application/json" })
                 }) { ProxiesOrder = new[] { ProxiesType.DirectNoProxy } };
                 var url = $"http://127.0.0.1:{server.Port}/verb";
                 var content = new StringContent("payload");
@@ -94,6 +95,7 @@ namespace NetworkProxy.Tests
                 Assert.All(server.Requests, request => Assert.Equal("probe/1.0", request.Headers["User-Agent"]));
                 Assert.All(server.Requests, request => Assert.Equal("text/plain", request.Headers["Accept"]));
                 Assert.Equal("payload", server.Requests.ElementAt(3).Body);
+                Assert.Equal("application/json", server.Requests.ElementAt(3).Headers["Content-Type"]);
             }
         }
 
@@ -123,7 +125,7 @@ namespace NetworkProxy.Tests
                 new RequestHeaderType(HttpRequestHeader.CacheControl, new[] { "no-cache" }),
                 null
             }).GetAllRequestHeaders();
-            Assert.Equal(new[] { "Content-Type", "CacheControl" }, typed.Keys);
+            Assert.Equal(new[] { "Content-Type", "Cache-Control" }, typed.Keys);
 
             Assert.Throws<ArgumentNullException>(() => new HttpProxyClient(new[] { new RequestHeaderType(HttpRequestHeader.Accept, null) }));
             Assert.Throws<ArgumentNullException>(() => new HttpProxyClient(new[] { new RawRequestHeaderType("X-Empty", null) }));
@@ -292,7 +294,9 @@ namespace NetworkProxy.Tests
             var proxy = new UwpWebProxy("http://127.0.0.1:3128", false);
             Assert.Equal(new Uri("http://127.0.0.1:3128"), proxy.GetProxy(new Uri("http://anywhere.example/")));
             Assert.False(proxy.IsBypassed(new Uri("http://localhost/")));
-            Assert.True(new UwpWebProxy("http://127.0.0.1:3128", true).IsBypassed(new Uri("http://anywhere.example/")));
+            var bypassingLocal = new UwpWebProxy("http://127.0.0.1:3128", true);
+            Assert.True(bypassingLocal.IsBypassed(new Uri("http://localhost/")));
+            Assert.False(bypassingLocal.IsBypassed(new Uri("http://anywhere.example/")));
 
             var client = new HttpProxyClient();
             Assert.Equal("http://127.0.0.1:3128", client.PrependHttpToUriIfNeeded("127.0.0.1:3128"));

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Security.Principal;
 using IXVEVO.NetworkProxy;
 using IXVEVO.NetworkProxy.Utils;
 using Microsoft.Win32;
@@ -102,6 +103,27 @@ namespace NetworkProxy.Tests
 
                 Assert.StartsWith("gpo ", Body(response));
                 Assert.Equal(new[] { "root", "nobody" }, gpoProxy.Requests.Select(request => request.UserName));
+            }
+        }
+
+        [Fact]
+        public void UserAuthModeSendsAsTheUserInUserSpace()
+        {
+            using (var gpoProxy = new LoopbackHttpServer("gpo", 407, 200))
+            {
+                SetValue(RegistryHive.LocalMachine, GpoKey, "StaticProxy", gpoProxy.HostPort);
+                SetValue(RegistryHive.LocalMachine, AgentKey, "UserAuthProxyEnabled", 1);
+                CurrentUserUtils.WTSQueryUserToken(CurrentUserUtils.GetActiveSessionId(), out var token);
+
+                // The whole request runs as the session user, as a process of that user would.
+                System.Net.Http.HttpResponseMessage response;
+                using (token)
+                using (var user = new WindowsIdentity(token.DangerousGetHandle()))
+                using (user.Impersonate())
+                    response = Client(ProxiesType.GPOEnabled).Get(Target);
+
+                Assert.StartsWith("gpo ", Body(response));
+                Assert.Equal(new[] { "nobody", "nobody" }, gpoProxy.Requests.Select(request => request.UserName));
             }
         }
     }

@@ -25,9 +25,8 @@ namespace IXVEVO.NetworkProxy.Http.Net
         public Uri GetProxy(Uri destination) => _endpointUri;
 
         /// <summary>
-        /// Bypass does not depend on the host: when the flag is true every address is bypassed, not
-        /// just local ones.
+        /// When the flag is true, local (loopback) addresses are bypassed; others use the proxy.
         /// </summary>
-        public bool IsBypassed(Uri host) => _bypassProxyOnLocal;
+        public bool IsBypassed(Uri host) => _bypassProxyOnLocal && host.IsLoopback;
     }
 }
