@@ -48,11 +48,9 @@ foreach (var (name, attribute) in attributes)
 X509Attribute ReadBack(DerObjectIdentifier id, Asn1Encodable value) =>
     new(id.Id, Asn1Object.FromByteArray(value.GetDerEncoded()));
 
-// The reader takes the RTM type as the second element, so it is read from assertions without the
-// optional Common Criteria and FIPS fields.
-var plainAssertions = new TbbSecurityAssertions(Version.V1, true, rtmType: MeasurementRootType.Hybrid, iso9000Uri: "https://example.com/iso9000");
-var tbb = new TbbSecurityAssertionsAttribute(ReadBack(TbbSecurityAssertionsAttribute.Id, plainAssertions)).TbbSecurityAssertions;
-Console.WriteLine($"read tbbSecurityAssertions: version {tbb.Version}, RTM {tbb.RtmType}, ISO 9000 {tbb.Iso9000Certified} {tbb.Iso9000Uri}");
+var tbb = new TbbSecurityAssertionsAttribute(ReadBack(TbbSecurityAssertionsAttribute.Id, assertions.TbbSecurityAssertions)).TbbSecurityAssertions;
+Console.WriteLine($"read tbbSecurityAssertions: version {tbb.Version}, CC {tbb.CcInfo.Version} {tbb.CcInfo.AssuranceLevel} {tbb.CcInfo.StrengthOfFunction}, " +
+    $"FIPS {tbb.FipsLevel.Version} {tbb.FipsLevel.Level}, RTM {tbb.RtmType}, ISO 9000 {tbb.Iso9000Certified} {tbb.Iso9000Uri}");
 
 var spec = new TcgPlatformSpecificationAttribute(ReadBack(TcgPlatformSpecificationAttribute.Id, specification.TcgPlatformSpecificationSequence)).TcgPlatformSpecificationSequence;
 Console.WriteLine($"read tcgPlatformSpecification: version {spec.Version.MajorVersion}.{spec.Version.MinorVersion}.{spec.Version.Revision}, class {spec.PlatformClass}");

@@ -94,11 +94,12 @@ public class PlatformCertificateTests
     [Fact]
     public void TbbSecurityAssertionsEncodeAndReadBack()
     {
-        var encoded = Decode(new TbbSecurityAssertionsAttribute(new TbbSecurityAssertions(
+        var assertions = new TbbSecurityAssertions(
             Version.V1, true,
             new CommonCriteriaMeasures("3.1", EvaluationAssuranceLevel.Level4, EvaluationStatus.EvaluationCompleted, true, StrengthOfFunction.High, "1.2.3", targetUri: new UriReference("https://example.com/t")),
             new FipsLevel("140-2", SecurityLevel.Level3, false),
-            MeasurementRootType.Physical, "https://example.com/iso")));
+            MeasurementRootType.Physical, "https://example.com/iso");
+        var encoded = Decode(new TbbSecurityAssertionsAttribute(assertions));
         Assert.Equal("2.23.133.2.19", ((DerObjectIdentifier)encoded[1]).Id);
 
         var fields = ((Asn1Sequence)encoded[0]).ToArray();
@@ -115,10 +116,13 @@ public class PlatformCertificateTests
         Assert.True(((DerBoolean)fields[4]).IsTrue);
         Assert.Equal("https://example.com/iso", Text(fields[5]));
 
-        var read = new TbbSecurityAssertionsAttribute(ReadBack(TbbSecurityAssertionsAttribute.Id,
-            new TbbSecurityAssertions(Version.V1, true, rtmType: MeasurementRootType.Hybrid, iso9000Uri: "https://example.com/iso"))).TbbSecurityAssertions;
+        var read = new TbbSecurityAssertionsAttribute(ReadBack(TbbSecurityAssertionsAttribute.Id, assertions)).TbbSecurityAssertions;
         Assert.Equal(Version.V1, read.Version);
-        Assert.Equal(MeasurementRootType.Hybrid, read.RtmType);
+        Assert.Equal(("3.1", EvaluationAssuranceLevel.Level4, EvaluationStatus.EvaluationCompleted, true), (read.CcInfo.Version, read.CcInfo.AssuranceLevel, read.CcInfo.EvaluationStatus, read.CcInfo.Plus));
+        Assert.Equal((StrengthOfFunction.High, "1.2.3", null, null), (read.CcInfo.StrengthOfFunction, read.CcInfo.ProfileOid, read.CcInfo.ProfileUri, read.CcInfo.TargetOid));
+        Assert.Equal("https://example.com/t", read.CcInfo.TargetUri.UniformResourceIdentifier);
+        Assert.Equal(("140-2", SecurityLevel.Level3, false), (read.FipsLevel.Version, read.FipsLevel.Level, read.FipsLevel.Plus));
+        Assert.Equal(MeasurementRootType.Physical, read.RtmType);
         Assert.True(read.Iso9000Certified);
         Assert.Equal("https://example.com/iso", read.Iso9000Uri);
     }
@@ -207,11 +211,14 @@ public class PlatformCertificateTests
     }
 
     [Fact]
-    public void ShortSequencesReadAsDefaults()
+    public void ShortSequencesReadTheirFieldsOrDefaults()
     {
         var tbb = new TbbSecurityAssertions(new DerSequence(new DerInteger(0)));
         Assert.Equal(Version.V1, tbb.Version);
         Assert.Null(tbb.RtmType);
+        var certified = new TbbSecurityAssertions(Asn1Object.FromByteArray(new TbbSecurityAssertions(Version.V1, true).GetDerEncoded()));
+        Assert.True(certified.Iso9000Certified);
+        Assert.Null(certified.RtmType);
         var spec = new TcgPlatformSpecification(new DerSequence(new DerSequence()));
         Assert.Equal(string.Empty, spec.PlatformClass);
         Assert.Equal(0, spec.Version.MajorVersion);

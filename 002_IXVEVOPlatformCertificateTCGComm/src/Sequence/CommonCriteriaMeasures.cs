@@ -88,4 +88,31 @@ public sealed class CommonCriteriaMeasures : Asn1Encodable
         TargetOid = targetOid;
         TargetUri = targetUri;
     }
+
+    /// <summary>
+    /// Reads the four fixed fields in the order that ToAsn1Object writes them, then each optional
+    /// field by its tag.
+    /// </summary>
+    public CommonCriteriaMeasures(Asn1Object asn1Object)
+    {
+        var asn1Sequence = (Asn1Sequence)asn1Object;
+        Version = DerIA5String.GetInstance(asn1Sequence[0]).GetString();
+        AssuranceLevel = (EvaluationAssuranceLevel)DerInteger.GetInstance(asn1Sequence[1]).IntValueExact;
+        EvaluationStatus = (EvaluationStatus)DerInteger.GetInstance(asn1Sequence[2]).IntValueExact;
+        Plus = DerBoolean.GetInstance(asn1Sequence[3]).IsTrue;
+
+        foreach (var tagged in asn1Sequence.Skip(4).Cast<Asn1TaggedObject>())
+        {
+            if (tagged.TagNo == StrengthOfFunctionTagNo)
+                StrengthOfFunction = (StrengthOfFunction)DerInteger.GetInstance(tagged, false).IntValueExact;
+            else if (tagged.TagNo == ProfileOidTagNo)
+                ProfileOid = DerObjectIdentifier.GetInstance(tagged, false).Id;
+            else if (tagged.TagNo == ProfileUriTagNo)
+                ProfileUri = new UriReference(Asn1Sequence.GetInstance(tagged, false));
+            else if (tagged.TagNo == TargetOidTagNo)
+                TargetOid = DerObjectIdentifier.GetInstance(tagged, false).Id;
+            else if (tagged.TagNo == TargetUriTagNo)
+                TargetUri = new UriReference(Asn1Sequence.GetInstance(tagged, false));
+        }
+    }
 }

@@ -28,4 +28,15 @@ public sealed class FipsLevel : Asn1Encodable
         Level = level;
         Plus = plus;
     }
+
+    /// <summary>
+    /// Reads the fields in the order that ToAsn1Object writes them.
+    /// </summary>
+    public FipsLevel(Asn1Object asn1Object)
+    {
+        var asn1Sequence = (Asn1Sequence)asn1Object;
+        Version = DerIA5String.GetInstance(asn1Sequence[0]).GetString();
+        Level = (SecurityLevel)DerInteger.GetInstance(asn1Sequence[1]).IntValueExact;
+        Plus = DerBoolean.GetInstance(asn1Sequence[2]).IsTrue;
+    }
 }

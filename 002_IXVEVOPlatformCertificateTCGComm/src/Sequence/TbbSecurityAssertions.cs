@@ -127,8 +127,9 @@ namespace IXVEVO.PlatformCertificate.TCG.Commons.Models.Sequence
         {
             var asn1Encodables = ((Asn1Sequence)asn1Object).ToArray();
 
-            // A sequence with fewer than three elements produces the defaults instead of throwing.
-            if (asn1Encodables.Length < 3)
+            // A sequence with fewer than two elements, short of the version and the flag that are
+            // always written, produces the defaults instead of throwing.
+            if (asn1Encodables.Length < 2)
             {
                 Version = Version.V1;
                 Iso9000Certified = false;
@@ -138,12 +139,14 @@ namespace IXVEVO.PlatformCertificate.TCG.Commons.Models.Sequence
             // A fixed culture keeps number parsing the same whatever the host's locale.
             var enUsCultureInfo = new CultureInfo("en-US");
             var version = (Version)uint.Parse(asn1Encodables[0]?.ToString() ?? "-1", enUsCultureInfo);
-            var rtmType = (Constant.MeasurementRootType)uint.Parse(asn1Encodables[1]?.ToString()?.Replace("[CONTEXT 2]#", string.Empty) ?? string.Empty, enUsCultureInfo);
 
-            // The first two elements have been read. The loop below reads the remaining elements
-            // by position.
-            asn1Encodables = asn1Encodables.Skip(2).ToArray();
+            // The version has been read. The optional fields that may follow it are known by their
+            // tags, the flag and the URI by their types.
+            asn1Encodables = asn1Encodables.Skip(1).ToArray();
 
+            CommonCriteriaMeasures ccInfo = null;
+            FipsLevel fipsLevel = null;
+            Constant.MeasurementRootType? rtmType = null;
             var iso9000Certified = false;
             string iso9000Uri = null;
 
@@ -151,20 +154,33 @@ namespace IXVEVO.PlatformCertificate.TCG.Commons.Models.Sequence
             {
                 var value = asn1Encodables[index].ToString();
 
-                // Only the first two remaining positions are read. Any later elements are ignored.
-                switch (index)
+                switch (asn1Encodables[index])
                 {
-                    case 0:
+                    case Asn1TaggedObject tagged when tagged.TagNo == CcInfoTagNo:
+                        ccInfo = new CommonCriteriaMeasures(Asn1Sequence.GetInstance(tagged, false));
+                        break;
+
+                    case Asn1TaggedObject tagged when tagged.TagNo == FipsLevelTagNo:
+                        fipsLevel = new FipsLevel(Asn1Sequence.GetInstance(tagged, false));
+                        break;
+
+                    case Asn1TaggedObject tagged when tagged.TagNo == RtmTagNo:
+                        rtmType = (Constant.MeasurementRootType)DerInteger.GetInstance(tagged, false).IntValueExact;
+                        break;
+
+                    case DerBoolean:
                         iso9000Certified = bool.Parse(value ?? "false");
                         break;
 
-                    case 1:
+                    case DerIA5String:
                         iso9000Uri = value;
                         break;
                 }
             }
 
             Version = version;
+            CcInfo = ccInfo;
+            FipsLevel = fipsLevel;
             RtmType = rtmType;
             Iso9000Certified = iso9000Certified;
             Iso9000Uri = iso9000Uri;

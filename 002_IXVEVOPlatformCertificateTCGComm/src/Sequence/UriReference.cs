@@ -59,5 +59,24 @@ namespace IXVEVO.PlatformCertificate.TCG.Commons.Models.Sequence
             HashAlgorithm = hashAlgorithm;
             HashValue = hashValue;
         }
+
+        /// <summary>
+        /// Constructs a object of the <see cref="UriReference"/> sequence.
+        /// </summary>
+        /// <param name="asn1Object"> An <see cref="Asn1Object"/> object with URIReference data. </param>
+        public UriReference(Asn1Object asn1Object)
+        {
+            var asn1Sequence = (Asn1Sequence)asn1Object;
+            UniformResourceIdentifier = DerIA5String.GetInstance(asn1Sequence[0]).GetString();
+
+            // The optional hash algorithm is a sequence, the hash value a bit string.
+            foreach (var asn1Encodable in asn1Sequence.Skip(1))
+            {
+                if (asn1Encodable is DerBitString hashValue)
+                    HashValue = Encoding.UTF8.GetString(hashValue.GetOctets());
+                else
+                    HashAlgorithm = AlgorithmIdentifier.GetInstance(asn1Encodable);
+            }
+        }
     }
 }
