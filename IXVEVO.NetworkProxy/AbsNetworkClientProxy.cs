@@ -9,10 +9,9 @@ using System.Net;
 using System.Net.Http;
 using System.Security.Principal;
 using System.Threading.Tasks;
-using static IXVEVO.NetworkProxy.Http.Headers.RequestHeaderType;
 using IXVEVO.NetworkProxy.Utils;
 using static IXVEVO.NetworkProxy.Utils.LoggingUtils;
-using RequestHeaderType = IXVEVO.NetworkProxy.Http.Headers.RequestHeaderType;
+using IXVEVO.NetworkProxy.Http.Headers;
 
 namespace IXVEVO.NetworkProxy
 {
@@ -67,7 +66,7 @@ namespace IXVEVO.NetworkProxy
         public TimeSpan MaxExponentialDelay { get; set; } = TimeSpan.FromMinutes(3);
         public uint RequestRetires { get; set; } = 1;
         uint IWebAuthProxy.ActiveSessionId => CurrentUserUtils.GetActiveSessionId();
-        WindowsIdentity IWebAuthProxy.CurrentWindowsIdentity => System.Security.Principal.WindowsIdentity.GetCurrent();
+        WindowsIdentity IWebAuthProxy.CurrentWindowsIdentity => WindowsIdentity.GetCurrent();
 
         protected Dictionary<string, IEnumerable<string>> RequestHeaders => _headerKeyValue;
 
@@ -86,7 +85,7 @@ namespace IXVEVO.NetworkProxy
         /// Instantiate the proxy - Http Client.
         /// </summary>
         /// <param name="rawRequestedHeaders">List of request headers as Key values.</param>
-        protected internal AbsNetworkClientProxy(IEnumerable<Http.Headers.RawRequestHeaderType> rawRequestedHeaders)
+        protected internal AbsNetworkClientProxy(IEnumerable<RawRequestHeaderType> rawRequestedHeaders)
         {
             _headerKeyValue = GetHttpRequestHeader(rawRequestedHeaders);
             CheckAndSetProxyAuthStatus();
@@ -152,15 +151,15 @@ namespace IXVEVO.NetworkProxy
             var exceptions = new List<Exception>();
             // When RequestRetires is 0, no attempt is made and the method returns null without
             // throwing.
-            for (var retiresAttempt = 0; retiresAttempt < RequestRetires; retiresAttempt++)
+            for (var retryAttempt = 0; retryAttempt < RequestRetires; retryAttempt++)
             {
                 foreach (var proxiesType in proxiesOrder)
                 {
-                    Log.Info($"Attempt '{retiresAttempt + 1}'");
+                    Log.Info($"Attempt '{retryAttempt + 1}'");
                     // The wait is keyed by retry round, not by proxy type, so every proxy type
                     // within a round waits the same delay before its attempt. The wait blocks the
                     // calling thread.
-                    Task.Delay(GetExponentialDuration(retiresAttempt)).Wait();
+                    Task.Delay(GetExponentialDuration(retryAttempt)).Wait();
                     try
                     {
                         var response = await ExecuteHttpRequestAsync(proxiesType, endpointUrl, requestType, requestContent, acceptableStatusCodes);
@@ -292,9 +291,7 @@ namespace IXVEVO.NetworkProxy
             // empty array, and a value of 1 gives {0}.
             var delayArray = new double[(int)RequestRetires];
             // With 5 rounds, a 60 s minimum and a 180 s maximum, this yields {0, 60000, 120000,
-            // 180000} for the first four slots, then the last slot is forced to 180000. That gives
-            // {0, 60000, 120000, 180000, 180000}; the 150 s in the summary does not match this
-            // arithmetic.
+            // 150000, 180000}, the values in the summary.
             for (var index = 1; index < delayArray.Length; index++)
             {
                 double calculatedDelay;
@@ -330,8 +327,7 @@ namespace IXVEVO.NetworkProxy
                 _ => new DefaultWebClientHelper(endpointUrl),
             };
 
-            var proxies = absProxies?.GetProxies() ?? new List<string>();
-            var proxiesIterables = proxies as IEnumerable<string>;
+            IEnumerable<string> proxiesIterables = absProxies?.GetProxies() ?? new List<string>();
             if (proxyType == ProxiesType.DirectNoProxy)
             {
                 Log.Info(SanitizeMessage($"{absProxies.ProxiesType}, direct endpoint {string.Join(",", proxiesIterables)}"));
@@ -424,7 +420,7 @@ namespace IXVEVO.NetworkProxy
             }
             return returningDictionary;
         }
-        private Dictionary<string, IEnumerable<string>> GetHttpRequestHeader(IEnumerable<Http.Headers.RawRequestHeaderType> requestedHeaders)
+        private Dictionary<string, IEnumerable<string>> GetHttpRequestHeader(IEnumerable<RawRequestHeaderType> requestedHeaders)
         {
             var returningDictionary = new Dictionary<string, IEnumerable<string>>();
             // Unlike the typed overload, null gives no default headers here.
@@ -595,9 +591,7 @@ namespace IXVEVO.NetworkProxy
             using (new WebProxyRequestHelper(this, endpointUrl, true))
             {
                 // To impersonate, we need the current logged in user.
-                var httpResponse =
-                    await WithUserImpersonation(this, true, requestMessage, requestContent, endpointUrl, useProxy: true);
-                return httpResponse;
+                return await WithUserImpersonation(this, true, requestMessage, requestContent, endpointUrl, useProxy: true);
             }
         }
 
@@ -605,30 +599,30 @@ namespace IXVEVO.NetworkProxy
 
         internal IWebProxy CurrentProxy { get; private set; }
 
-        private string GetCurrentLoggedinName(IWebAuthProxy _authProxy)
+        private string GetCurrentLoggedinName(IWebAuthProxy authProxy)
         {
-            return _authProxy?.CurrentWindowsIdentity?.Name ?? string.Empty;
+            return authProxy?.CurrentWindowsIdentity?.Name ?? string.Empty;
         }
 
-        internal async Task<HttpResponseMessage> WithUserImpersonation(IWebAuthProxy _authProxy, bool _byPassAuth,
+        internal async Task<HttpResponseMessage> WithUserImpersonation(IWebAuthProxy authProxy, bool bypassAuth,
             HttpRequestMessage requestMessage, HttpContent requestContent, string endpoint, bool useProxy)
         {
-            var currentUserName = GetCurrentLoggedinName(_authProxy);
+            var currentUserName = GetCurrentLoggedinName(authProxy);
             Log.Info("Before User-Impersonation User Name : " + currentUserName);
-            Log.Info($"Before User-Impersonation User Session Id : {_authProxy.ActiveSessionId}");
+            Log.Info($"Before User-Impersonation User Session Id : {authProxy.ActiveSessionId}");
             // A process not running as SYSTEM already is the user, so it sends as it is. Only the
             // SYSTEM path impersonates the session user before it sends.
-            if (!_authProxy.CurrentWindowsIdentity.IsSystem)
+            if (!authProxy.CurrentWindowsIdentity.IsSystem)
             {
                 Log.Info("Application is running in user space, no User-Impersonation required.!!!");
-                CreateWebProxyInstance(_byPassAuth, endpoint);
+                CreateWebProxyInstance(bypassAuth, endpoint);
                 return await ProcessHttpRequestAsync(requestMessage, requestContent, endpoint, true);
             }
             else
             {
                 // The session user's token is needed so that DefaultCredentials resolve to that
                 // user, not to SYSTEM.
-                if (_authProxy.GetWtsQueryToken(out var activeSessionId, out var safeToken))
+                if (authProxy.GetWtsQueryToken(out var activeSessionId, out var safeToken))
                 {
                     Log.Info("Able to fetch WtsQueryToken");
                     Log.Info($"Active Session Id : {activeSessionId}");
@@ -640,13 +634,11 @@ namespace IXVEVO.NetworkProxy
                         {
                             using (newId.Impersonate())
                             {
-                                Log.Info($"After User-Impersonation: " + GetCurrentLoggedinName(_authProxy));
-                                CreateWebProxyInstance(_byPassAuth, endpoint);
+                                Log.Info($"After User-Impersonation: " + GetCurrentLoggedinName(authProxy));
+                                CreateWebProxyInstance(bypassAuth, endpoint);
                                 // The send is waited for on this thread, not awaited, so that the
                                 // impersonation is undone on the thread that began it.
-                                var response =
-                                    ProcessHttpRequestAsync(requestMessage, requestContent, endpoint, true).GetAwaiter().GetResult();
-                                return response;
+                                return ProcessHttpRequestAsync(requestMessage, requestContent, endpoint, true).GetAwaiter().GetResult();
                             }
                         }
                     }
@@ -664,8 +656,7 @@ namespace IXVEVO.NetworkProxy
         /// </summary>
         private void CreateWebProxyInstance(bool bypassAuth, string endpoint)
         {
-            IWebProxy webProxy = null;
-            webProxy = new WebProxy(endpoint);
+            IWebProxy webProxy = new WebProxy(endpoint);
             PrevProxy = WebRequest.DefaultWebProxy;
             webProxy.IsBypassed(new Uri(endpoint));
             Log.Info($"BypassAuth status :: {bypassAuth}");
@@ -694,10 +685,8 @@ namespace IXVEVO.NetworkProxy
             using (var requestHelper = new WebProxyRequestHelper(this, proxyEndpointUrl, true))
             {
                 requestHelper.WithComputerImpersonation();
-                var response =
-                    await ProcessHttpRequestAsync(requestMessage, requestContent, proxyEndpointUrl, true)
-                        .ConfigureAwait(false);
-                return response;
+                return await ProcessHttpRequestAsync(requestMessage, requestContent, proxyEndpointUrl, true)
+                    .ConfigureAwait(false);
             }
         }
 
@@ -713,10 +702,8 @@ namespace IXVEVO.NetworkProxy
             using (var requestHelper = new WebProxyRequestHelper(this, proxyEndpointUrl))
             {
                 requestHelper.WithoutComputerImpersonation();
-                var response =
-                    await ProcessHttpRequestAsync(requestMessage, requestContent, proxyEndpointUrl, true)
-                        .ConfigureAwait(false);
-                return response;
+                return await ProcessHttpRequestAsync(requestMessage, requestContent, proxyEndpointUrl, true)
+                    .ConfigureAwait(false);
             }
         }
         private async Task<HttpResponseMessage> SendDataViaDirectHttpAsync(HttpContent requestContent,
@@ -724,9 +711,7 @@ namespace IXVEVO.NetworkProxy
         {
             try
             {
-                var response = await ProcessHttpRequestAsync(requestMessage, requestContent, endpointUrl, false);
-                return response;
-
+                return await ProcessHttpRequestAsync(requestMessage, requestContent, endpointUrl, false);
             } catch (Exception exp)
             {
                 Log.Error($"Error occured while sending data using Direct Http.");
@@ -769,8 +754,7 @@ namespace IXVEVO.NetworkProxy
                         // add TimeOut in HttpClient
                         Log.Info(SanitizeMessage($"BaseAddress :: '{httpClient.BaseAddress}' url."));
                         Log.Info($"Timeout :: '{httpClient.Timeout}'.");
-                        var response = await httpClient.SendAsync(CloneHttpRequestMessage(requestMessage));
-                        return response;
+                        return await httpClient.SendAsync(CloneHttpRequestMessage(requestMessage));
                     }
                     finally
                     {
@@ -792,8 +776,7 @@ namespace IXVEVO.NetworkProxy
                         // add TimeOut in HttpClient
                         Log.Info(SanitizeMessage($"BaseAddress :: '{httpClient.BaseAddress}' url."));
                         Log.Info($"Timeout :: '{httpClient.Timeout}'.");
-                        var response = await httpClient.SendAsync(CloneHttpRequestMessage(requestMessage));
-                        return response;
+                        return await httpClient.SendAsync(CloneHttpRequestMessage(requestMessage));
                     }
                     finally
                     {

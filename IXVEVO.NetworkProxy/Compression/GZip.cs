@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.IO.Compression;
 
@@ -28,10 +27,6 @@ namespace IXVEVO.NetworkProxy.Compression
                 contentStream.CopyTo(compressionStream);
                 contentStream.Flush();
                 compressionStream.Flush();
-            }
-            catch (Exception)
-            {
-                throw;
             }
             finally
             {

@@ -46,7 +46,7 @@ namespace IXVEVO.NetworkProxy.Helper
             proxies.AddRange(StaticProxyInformation.ProxyEndpoints = RemovePredicateItems(GetStaticProxies()));
             proxies.AddRange(DynamicProxyInformation.ProxyEndpoints = RemovePredicateItems(GetDynamicProxies()));
 
-            return proxies ?? new string[] { }.ToList();
+            return proxies;
         }
 
         /// <summary>
@@ -57,13 +57,9 @@ namespace IXVEVO.NetworkProxy.Helper
         {
             Log.Info("Getting Dynamic Proxies");
 
-            string[] proxiesEndpoint = null;
-
-            List<String> dynamicProxies = new List<String>();
-
             try
             {
-                dynamicProxies = Win32ProxyApiUtils.GetProxyEndpointUsingPac(Endpoint, AutoConfigEndpoint);
+                var dynamicProxies = Win32ProxyApiUtils.GetProxyEndpointUsingPac(Endpoint, AutoConfigEndpoint);
                 var dynamicProxiesString = string.Join(", ", dynamicProxies);
 
                 Log.Info($"Number of Dynamic Proxies fetched:: { dynamicProxies.Count } ");
@@ -75,7 +71,7 @@ namespace IXVEVO.NetworkProxy.Helper
             {
                 Log.Error("Failed to get Dynamic Proxies");
             }
-            return (proxiesEndpoint ?? new string[]{}).ToList();
+            return new List<string>();
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace IXVEVO.NetworkProxy.Helper
             StaticProxyInformation = null;
             DynamicProxyInformation = null;
 
-            return proxies ?? new string[] { }.ToList();
+            return proxies;
         }
 
         protected override List<String> GetStaticProxies()
@@ -48,8 +48,7 @@ namespace IXVEVO.NetworkProxy.Helper
 
         private List<string> EnumerateProxiesByType(AbsProxiesEnableHelper proxiesHelper)
         {
-            var proxies = RemovePredicateItems(proxiesHelper.GetProxies());
-            return proxies;
+            return RemovePredicateItems(proxiesHelper.GetProxies());
         }
     }
 }

@@ -20,7 +20,6 @@ namespace IXVEVO.NetworkProxy.Helper
         /// </summary>
         static UserIEEnabledProxyHelper()
         {
-            _currentUserSid = String.Empty;
             _currentUserSid = CurrentUserUtils.UserSid();
         }
 

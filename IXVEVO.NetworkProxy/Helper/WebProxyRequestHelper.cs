@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Security.Principal;
 using IXVEVO.NetworkProxy.Utils;
-using _NET = System.Net;
 
 using log4net;
 
@@ -14,7 +13,7 @@ namespace IXVEVO.NetworkProxy.Helper
     /// </summary>
     sealed class WebProxyRequestHelper : IDisposable
     {
-        private static readonly log4net.ILog Log;
+        private static readonly ILog Log;
 
         internal IWebProxy PrevProxy { get; private set; }
 
@@ -118,18 +117,16 @@ namespace IXVEVO.NetworkProxy.Helper
         /// Puts back the proxy that was saved last. If no proxy was ever created, this sets the
         /// default to null.
         /// </summary>
-        public void Dispose() => _NET.WebRequest.DefaultWebProxy = PrevProxy;
+        public void Dispose() => WebRequest.DefaultWebProxy = PrevProxy;
 
         private void CreateWebProxyInstance(bool bypassAuth)
         {
-            IWebProxy proxy = null;
-
             Log.Info("Using NET_FRAMEWORK");
-            proxy = new _NET.WebProxy(_endpoint);
+            IWebProxy proxy = new WebProxy(_endpoint);
 
             // The saved default is overwritten on each call, so creating the proxy twice loses the
             // first saved value.
-            PrevProxy = _NET.WebRequest.DefaultWebProxy;
+            PrevProxy = WebRequest.DefaultWebProxy;
             proxy.IsBypassed(new Uri(_endpoint));
 
             Log.Info($"BypassAuth status :: {bypassAuth}");
@@ -142,7 +139,7 @@ namespace IXVEVO.NetworkProxy.Helper
                 Log.Info($"Using Default Credentials..");
             }
 
-            _NET.WebRequest.DefaultWebProxy = proxy;
+            WebRequest.DefaultWebProxy = proxy;
             CurrentProxy = proxy;
         }
 

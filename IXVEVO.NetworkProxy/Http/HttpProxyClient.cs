@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using IXVEVO.NetworkProxy.Http.Headers;
 using log4net;
-using _NET = System.Net;
 
 namespace IXVEVO.NetworkProxy.Http
 {
@@ -46,7 +45,7 @@ namespace IXVEVO.NetworkProxy.Http
         {
             Log.Info("Put endpointUrl requested :: " + endpointUrl);
 
-            return ExecuteHttpRequest(endpointUrl, _NET.Http.HttpMethod.Put, requestContent);
+            return ExecuteHttpRequest(endpointUrl, HttpMethod.Put, requestContent);
         }
 
         /// <summary>
@@ -57,21 +56,21 @@ namespace IXVEVO.NetworkProxy.Http
         {
             Log.Info("Put endpointUrl requested :: " + endpointUrl);
 
-            return await ExecuteHttpRequestAsync(endpointUrl, _NET.Http.HttpMethod.Put, requestContent);
+            return await ExecuteHttpRequestAsync(endpointUrl, HttpMethod.Put, requestContent);
         }
 
         public HttpResponseMessage Post(String endpointUrl, HttpContent requestContent)
         {
             Log.Info("Post endpointUrl requested :: " + endpointUrl);
 
-            return ExecuteHttpRequest(endpointUrl, _NET.Http.HttpMethod.Post, requestContent);
+            return ExecuteHttpRequest(endpointUrl, HttpMethod.Post, requestContent);
         }
 
         public async Task<HttpResponseMessage> PostAsync(String endpointUrl, HttpContent requestContent)
         {
             Log.Info("Post endpointUrl requested :: " + endpointUrl);
 
-            return await ExecuteHttpRequestAsync(endpointUrl, _NET.Http.HttpMethod.Post, requestContent);
+            return await ExecuteHttpRequestAsync(endpointUrl, HttpMethod.Post, requestContent);
         }
 
         /// <summary>
@@ -82,35 +81,35 @@ namespace IXVEVO.NetworkProxy.Http
         {
             Log.Info("Get endpointUrl requested :: " + endpointUrl);
 
-            return ExecuteHttpRequest(endpointUrl, _NET.Http.HttpMethod.Get, requestContent);
+            return ExecuteHttpRequest(endpointUrl, HttpMethod.Get, requestContent);
         }
 
         public async Task<HttpResponseMessage> GetAsync(String endpointUrl, HttpContent requestContent = null)
         {
             Log.Info("Get endpointUrl requested :: " + endpointUrl);
 
-            return await ExecuteHttpRequestAsync(endpointUrl, _NET.Http.HttpMethod.Get, requestContent);
+            return await ExecuteHttpRequestAsync(endpointUrl, HttpMethod.Get, requestContent);
         }
 
         public HttpResponseMessage Delete(String endpointUrl, HttpContent requestContent = null)
         {
             Log.Info("Delete endpointUrl requested :: " + endpointUrl);
 
-            return ExecuteHttpRequest(endpointUrl, _NET.Http.HttpMethod.Delete, requestContent);
+            return ExecuteHttpRequest(endpointUrl, HttpMethod.Delete, requestContent);
         }
 
         public async Task<HttpResponseMessage> DeleteAsync(String endpointUrl, HttpContent requestContent = null)
         {
             Log.Info("Delete endpointUrl requested :: " + endpointUrl);
 
-            return await ExecuteHttpRequestAsync(endpointUrl, _NET.Http.HttpMethod.Delete, requestContent);
+            return await ExecuteHttpRequestAsync(endpointUrl, HttpMethod.Delete, requestContent);
         }
 
         public HttpResponseMessage Head(String endpointUrl, HttpContent requestContent = null)
         {
             Log.Info("Head endpointUrl requested :: " + endpointUrl);
 
-            return ExecuteHttpRequest(endpointUrl, _NET.Http.HttpMethod.Head, requestContent);
+            return ExecuteHttpRequest(endpointUrl, HttpMethod.Head, requestContent);
         }
 
         public async Task<HttpResponseMessage> HeadAsync(String endpointUrl,
@@ -118,35 +117,35 @@ namespace IXVEVO.NetworkProxy.Http
         {
             Log.Info("Head endpointUrl requested :: " + endpointUrl);
 
-            return await ExecuteHttpRequestAsync(endpointUrl, _NET.Http.HttpMethod.Head, requestContent);
+            return await ExecuteHttpRequestAsync(endpointUrl, HttpMethod.Head, requestContent);
         }
 
         public HttpResponseMessage Options(String endpointUrl, HttpContent requestContent = null)
         {
             Log.Info("Options endpointUrl requested :: " + endpointUrl);
 
-            return ExecuteHttpRequest(endpointUrl, _NET.Http.HttpMethod.Options, requestContent);
+            return ExecuteHttpRequest(endpointUrl, HttpMethod.Options, requestContent);
         }
 
         public async Task<HttpResponseMessage> OptionsAsync(String endpointUrl, HttpContent requestContent = null)
         {
             Log.Info("Options endpointUrl requested :: " + endpointUrl);
 
-            return await ExecuteHttpRequestAsync(endpointUrl, _NET.Http.HttpMethod.Options, requestContent);
+            return await ExecuteHttpRequestAsync(endpointUrl, HttpMethod.Options, requestContent);
         }
 
         public HttpResponseMessage Trace(String endpointUrl, HttpContent requestContent = null)
         {
             Log.Info("Trace endpointUrl requested :: " + endpointUrl);
 
-            return ExecuteHttpRequest(endpointUrl, _NET.Http.HttpMethod.Trace, requestContent);
+            return ExecuteHttpRequest(endpointUrl, HttpMethod.Trace, requestContent);
         }
 
         public async Task<HttpResponseMessage> TraceAsync(String endpointUrl, HttpContent requestContent = null)
         {
             Log.Info("Trace endpointUrl requested :: " + endpointUrl);
 
-            return await ExecuteHttpRequestAsync(endpointUrl, _NET.Http.HttpMethod.Trace, requestContent);
+            return await ExecuteHttpRequestAsync(endpointUrl, HttpMethod.Trace, requestContent);
         }
 
         /// <summary>

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using _NET = System.Net;
+using System.Net;
 
 namespace IXVEVO.NetworkProxy.Http.Headers
 {
@@ -8,13 +8,13 @@ namespace IXVEVO.NetworkProxy.Http.Headers
     /// </summary>
     public sealed class RequestHeaderType
     {
-        public _NET.HttpRequestHeader Name { get; set; }
+        public HttpRequestHeader Name { get; set; }
 
         public IEnumerable<string> Values { get; set; }
 
         public RequestHeaderType() { }
 
-        public RequestHeaderType(_NET.HttpRequestHeader name, IEnumerable<string> values)
+        public RequestHeaderType(HttpRequestHeader name, IEnumerable<string> values)
         {
             Name = name;
             Values = values;
