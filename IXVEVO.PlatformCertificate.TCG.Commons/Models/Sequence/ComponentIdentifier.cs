@@ -106,7 +106,7 @@ public sealed class ComponentIdentifier : Asn1Encodable
 
         if (ComponentPlatformCert is not null)
         {
-            asn1EncodableVector.Add(new DerTaggedObject(false, ComponentPlatformCertTagNo, ComponentPlatformCert?.ToAsn1Object()));
+            asn1EncodableVector.Add(new DerTaggedObject(false, ComponentPlatformCertTagNo, ComponentPlatformCert.ToAsn1Object()));
         }
 
         if (ComponentPlatformCertUri is not null)
